@@ -99,3 +99,17 @@ public sealed class InMemorySettingsStore : ISettingsStore
     /// </summary>
     public void Save(AppSettings settings) => _json = JsonSerializer.Serialize(settings);
 }
+
+/// <summary>
+/// Keeps the settings as the same JSON in a file, so they survive restarts; a missing file gives
+/// the defaults.
+/// </summary>
+public sealed class FileSettingsStore : ISettingsStore
+{
+    private readonly string _path;
+
+    public FileSettingsStore(string path) => _path = path;
+
+    public AppSettings Load() => File.Exists(_path) ? JsonSerializer.Deserialize<AppSettings>(File.ReadAllText(_path)) ?? new AppSettings() : new AppSettings();
+    public void Save(AppSettings settings) => File.WriteAllText(_path, JsonSerializer.Serialize(settings));
+}

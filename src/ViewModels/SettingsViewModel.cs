@@ -71,6 +71,8 @@ public sealed partial class SettingsViewModel : ObservableObject
         // Changes made during LoadFromSettings are already the stored values, so saving them again
         // is skipped.
         if (_loading) return;
+        // Reloaded first, so changes that other screens saved to the same store are kept.
+        _settings = _store.Load();
         mutate(_settings);
         // The whole settings object is saved on every single toggle change.
         _store.Save(_settings);
