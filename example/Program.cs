@@ -96,7 +96,7 @@ async Task<bool> Run(string[] words)
         case ["account"]:
             await settings.LoadAccountAsync();
             Console.WriteLine($"{AppResources.Settings_Account}: {settings.PlanName}, {AppResources.Settings_Subscription}: {settings.SubscriptionStatus}, " +
-                              $"{AppResources.Settings_Devices}: {settings.DeviceLimit}");
+                              $"device limit: {settings.DeviceLimit}");
             break;
         case ["signout"]:
             settings.SignOutCommand.Execute(null);

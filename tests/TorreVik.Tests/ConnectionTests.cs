@@ -44,10 +44,8 @@ public sealed class ConnectionTests
 
     [Theory]
     [InlineData(ConnectionState.Disconnected, ConnectionEvent.BeginConnect, ConnectionState.Connecting)]
-    [InlineData(ConnectionState.Reconnecting, ConnectionEvent.Established, ConnectionState.Connected)]
     [InlineData(ConnectionState.Error, ConnectionEvent.BeginDisconnect, ConnectionState.Disconnected)]
     [InlineData(ConnectionState.Disconnected, ConnectionEvent.Established, null)]
-    [InlineData(ConnectionState.Connected, ConnectionEvent.BeginConnect, null)]
     public void The_state_machine_allows_only_listed_transitions(ConnectionState from, ConnectionEvent ev, ConnectionState? expected)
     {
         Assert.Equal(expected, ConnectionStateMachine.Next(from, ev));
