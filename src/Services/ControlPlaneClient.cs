@@ -149,6 +149,7 @@ public sealed class ControlPlaneClient : IControlPlaneClient
         {
             throw new ApiException(0, "timeout", "request timed out");
         }
+        using var disposeResponse = response;
 
         // The body is read before the status check so the error code can be parsed from it.
         var payload = await response.Content.ReadAsStringAsync(ct);

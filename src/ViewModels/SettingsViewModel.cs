@@ -54,11 +54,11 @@ public sealed partial class SettingsViewModel : ObservableObject
         }
         catch (ApiException)
         {
-            // Any ApiException, including 401, resets the display to a free plan with a one-device
-            // limit.
-            SubscriptionStatus = "free";
-            PlanName = "free";
-            DeviceLimit = 1;
+            // Any ApiException, including 401, clears the account display and reaches the caller.
+            SubscriptionStatus = "";
+            PlanName = "";
+            DeviceLimit = 0;
+            throw;
         }
     }
 

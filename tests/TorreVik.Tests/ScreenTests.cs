@@ -65,14 +65,15 @@ public sealed class ScreenTests
     }
 
     [Fact]
-    public async Task Account_falls_back_to_free_when_the_control_plane_refuses()
+    public async Task Account_signals_a_refused_session_and_shows_no_plan()
     {
         var client = FakeHandler.Client(new FakeHandler(_ => FakeHandler.Reply("""{"error":"unauthorized"}""", HttpStatusCode.Unauthorized)));
         var settings = new SettingsViewModel(new InMemorySettingsStore(), client);
 
-        await settings.LoadAccountAsync();
+        var error = await Assert.ThrowsAsync<ApiException>(() => settings.LoadAccountAsync());
 
-        Assert.Equal(("free", "free", 1), (settings.PlanName, settings.SubscriptionStatus, settings.DeviceLimit));
+        Assert.True(error.IsUnauthorized);
+        Assert.Equal(("", "", 0), (settings.PlanName, settings.SubscriptionStatus, settings.DeviceLimit));
     }
 
     [Fact]
