@@ -81,7 +81,7 @@ public sealed class AppSettings
         CensorshipResistant = CensorshipResistant,
         KillSwitch = KillSwitch,
         PreferredProtocol = TunnelProtocolParser.Parse(PreferredProtocol),
-        SplitTunnelExclusions = SplitTunnel ? SplitTunnelExclusions : System.Array.Empty<string>(),
+        SplitTunnelExclusions = SplitTunnel ? SplitTunnelExclusions : Array.Empty<string>(),
     };
 }
 
